@@ -6,8 +6,8 @@ namespace WinFormsApp1
 {
     public partial class Form1 : Form
     {
-        private readonly string azerothRealm = "203.0.113.10:3724";
-        private readonly string cmangosRealm = "203.0.113.11:3726";
+        private readonly string azerothRealm = Environment.GetEnvironmentVariable("AZEROTH_REALM") ?? "203.0.113.10:3724";
+        private readonly string cmangosRealm = Environment.GetEnvironmentVariable("CMANGOS_REALM") ?? "203.0.113.11:3726";
 
         public Form1()
         {
