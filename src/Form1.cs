@@ -51,11 +51,11 @@ namespace WinFormsApp1
         {
             int btnWidth = 220;
             int btnHeight = 60;
-            int btnTop = 40; // 贴近底部
+            int bottomMargin = 40; // 贴近底部
             // Splits the free width into three equal gaps: left edge, between buttons, right edge.
             // ClientSize must already be final here, so this runs after the size is set.
             int margin = (this.ClientSize.Width - btnWidth * 2) / 3; // 水平居中
-            int y = this.ClientSize.Height - btnHeight - btnTop;
+            int y = this.ClientSize.Height - btnHeight - bottomMargin;
 
             // AzerothCore 按钮
             Button azerothBtn = new()
