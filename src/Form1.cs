@@ -156,7 +156,6 @@ namespace WinFormsApp1
                 if (sender is not Button btn || btn.Tag is not string realm) return;
 
                 string patchIP = realm.Split(':')[0];
-                string realmIP = realm;
 
                 string basePath = AppDomain.CurrentDomain.BaseDirectory;
                 string wowPath = Path.Combine(basePath, "Wow.exe");
@@ -169,7 +168,7 @@ namespace WinFormsApp1
                 string realmlistPath;
 
                 // realm 直接使用：3726 = CMaNGOS根目录，3724 = zhCN
-                if (realmIP.Contains("3726"))
+                if (realm.Contains("3726"))
                 {
                     realmlistPath = Path.Combine(basePath, "realmlist.wtf");
                 }
@@ -181,7 +180,7 @@ namespace WinFormsApp1
                     realmlistPath = Path.Combine(zhCNPath, "realmlist.wtf");
                 }
 
-                string realmlistContent = $"set realmlist {realmIP}{Environment.NewLine}set patchlist {patchIP}";
+                string realmlistContent = $"set realmlist {realm}{Environment.NewLine}set patchlist {patchIP}";
                 File.WriteAllText(realmlistPath, realmlistContent, Encoding.ASCII);
 
                 Process.Start(wowPath);
